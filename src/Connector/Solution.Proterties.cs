@@ -40,6 +40,7 @@ namespace IxreVik.Game.Chess.Connector
             BsonClassMap.RegisterClassMap<CombinConditon>(cm =>
             {
                 cm.AutoMap();
+                cm.MapField("_conditions");
             });
             BsonClassMap.RegisterClassMap<WindowClassAndTitleConditon>(cm =>
             {
