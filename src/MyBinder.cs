@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace IxreVik.Game.Chess
@@ -29,7 +30,33 @@ namespace IxreVik.Game.Chess
                 fullName = typeName + ", " + assemblyName;
                 type = System.Type.GetType(fullName);
             }
+            if (!IsAllowed(type))
+            {
+                throw new System.Runtime.Serialization.SerializationException("方案文件中有不允许的类型: " + fullName);
+            }
             return type;
+        }
+
+        //只接受方案用到的类型: 本程序集, System.Drawing, 基本类型, 以及由它们组成的数组, List 和 Dictionary
+        private static bool IsAllowed(System.Type type)
+        {
+            if (type == null)
+            {
+                return false;
+            }
+            if (type.IsArray)
+            {
+                return IsAllowed(type.GetElementType());
+            }
+            if (type.IsGenericType)
+            {
+                var definition = type.GetGenericTypeDefinition();
+                return (definition == typeof(List<>) || definition == typeof(Dictionary<,>) || definition == typeof(KeyValuePair<,>)
+                    || definition == EqualityComparer<string>.Default.GetType().GetGenericTypeDefinition())
+                    && Array.TrueForAll(type.GetGenericArguments(), IsAllowed);
+            }
+            return type.Assembly == typeof(MyBinder).Assembly || type.Assembly == typeof(System.Drawing.Bitmap).Assembly
+                || type.IsPrimitive || type == typeof(string) || type == typeof(decimal);
         }
     }
 }

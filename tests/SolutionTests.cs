@@ -109,6 +109,13 @@ namespace Tests
             var loaded = Solution.LoadFromFile(path);
             Assert.Equal(new Size(640, 480), loaded.BoardWindowClientSize);
             Assert.False(loaded.PopupConfirmButtonPoints[0].Condition.IsMatch(Desktop.Dialog));
+
+            var foreign = Path.Combine(_dir, "foreign.dat");
+            using (var fs = new FileStream(foreign, FileMode.Create))
+            {
+                new BinaryFormatter().Serialize(fs, new Version(1, 0));
+            }
+            Assert.Throws<SerializationException>(() => Solution.LoadFromFile(foreign));
         }
 
         [Fact]
@@ -168,6 +175,7 @@ namespace Tests
                 solution.ClickImages[0].Image, baseSolution.SolutionTotalImage, solution.AddtionPositions[0].TotalImage })
             {
                 Assert.Equal(PixelFormat.Format24bppRgb, converted.PixelFormat);
+                Assert.Equal(ImageFormat.Jpeg.Guid, converted.RawFormat.Guid);
             }
             Assert.Same(jpeg, solution.ClickImages[1].Image);
 

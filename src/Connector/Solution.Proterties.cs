@@ -414,7 +414,6 @@ namespace IxreVik.Game.Chess.Connector
                     foreach (FileInfo item in attachedFiles)
                     {
                         Solution solution2 = Solution.LoadFromFile(item.FullName);
-                        System.IO.File.Move(item.FullName, item.FullName + ".bak");
                         if (solution2.BoardWindowClientSize != execTaskInfo.BoardWindowClientSize)
                         {
                             throw new Exception("方案窗口大小必须一致");
@@ -423,6 +422,11 @@ namespace IxreVik.Game.Chess.Connector
                     }
                     //进行第一次的转换.
                     execTaskInfo.SaveToFile(filePath);
+                    //合并保存之后才把附属方案改名为.bak
+                    foreach (FileInfo item in attachedFiles)
+                    {
+                        System.IO.File.Move(item.FullName, item.FullName + ".bak");
+                    }
                 }
             }
 
@@ -532,9 +536,8 @@ namespace IxreVik.Game.Chess.Connector
             myEncoderParameters.Param[0] = myEncoderParameter;
             var memStream = new MemoryStream();
             bmpOld.Save(memStream, encoder, myEncoderParameters);
+            //解码出的jpg已是24位RGB, 不再Clone, 以保留Jpeg格式, 保存时才会按jpg压缩
             var bmpNew = new Bitmap(memStream);
-            //保证两个图像格式完全一致
-            bmpNew = bmpNew.Clone(new Rectangle(new Point(0, 0), bmpNew.Size), PixelFormat.Format24bppRgb);
             return bmpNew;
         }
 
