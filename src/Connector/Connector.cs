@@ -221,8 +221,8 @@ namespace IxreVik.Game.Chess.Connector
                         
             if (paramObs.Length > 0)
             {
-                var hanlde = (IntPtr)paramObs[0];                
-                var totalRect = Helper.GetWindowClientRectangle(hanlde);
+                var handle = (IntPtr)paramObs[0];                
+                var totalRect = Helper.GetWindowClientRectangle(handle);
                 var size = totalRect.Size;
                 
                 if (Solution.SizeSimilar(ClientSize, size))

@@ -376,52 +376,52 @@ namespace IxreVik.Game.Chess.Connector
         /// <returns></returns>
         public static Solution LoadFromFile(string filePath)
         {
-            Solution execTaskInfo = null;
+            Solution solution = null;
             if (filePath.EndsWith(".dat", StringComparison.InvariantCultureIgnoreCase))
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Open))
                 {
                     BinaryFormatter formatter = MyBinder.GetBinaryFormatter();
-                    execTaskInfo = formatter.Deserialize(fs) as Solution;
+                    solution = formatter.Deserialize(fs) as Solution;
                 }
             }
             else
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Open))
-                using (BsonBinaryReader writer = new BsonBinaryReader(fs))
+                using (BsonBinaryReader reader = new BsonBinaryReader(fs))
                 {
                     var s = BsonSerializer.LookupSerializer<Solution>();
-                    var context = BsonDeserializationContext.CreateRoot(writer);
-                    execTaskInfo = s.Deserialize(context);
+                    var context = BsonDeserializationContext.CreateRoot(reader);
+                    solution = s.Deserialize(context);
                 }
             }
-            execTaskInfo.FilePath = filePath;
-            if (Path.GetFileNameWithoutExtension(execTaskInfo.FilePath).ToLower().EndsWith("_ScaleToTargetSize".ToLower()))
+            solution.FilePath = filePath;
+            if (Path.GetFileNameWithoutExtension(solution.FilePath).ToLower().EndsWith("_ScaleToTargetSize".ToLower()))
             {
-                execTaskInfo.ScaleToTargetSize = true;
+                solution.ScaleToTargetSize = true;
             }
             //扫描所有附属的方案
-            System.IO.DirectoryInfo dirInfo = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(execTaskInfo.FilePath)));
+            System.IO.DirectoryInfo dirInfo = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(solution.FilePath)));
             if (dirInfo.Exists)
             {
-                if (execTaskInfo.AttachedSolutionDict == null)
+                if (solution.AttachedSolutionDict == null)
                 {
-                    execTaskInfo.AttachedSolutionDict = new Dictionary<string, Solution>();
+                    solution.AttachedSolutionDict = new Dictionary<string, Solution>();
                 }
                 FileInfo[] attachedFiles = dirInfo.GetFiles("*.dat");
                 if (attachedFiles.Length > 0)
                 {
                     foreach (FileInfo item in attachedFiles)
                     {
-                        Solution solution2 = Solution.LoadFromFile(item.FullName);
-                        if (solution2.BoardWindowClientSize != execTaskInfo.BoardWindowClientSize)
+                        Solution attachedSolution = Solution.LoadFromFile(item.FullName);
+                        if (attachedSolution.BoardWindowClientSize != solution.BoardWindowClientSize)
                         {
                             throw new Exception("方案窗口大小必须一致");
                         }
-                        execTaskInfo.AttachedSolutionDict[Path.GetFileNameWithoutExtension(item.FullName)] = solution2;
+                        solution.AttachedSolutionDict[Path.GetFileNameWithoutExtension(item.FullName)] = attachedSolution;
                     }
                     //进行第一次的转换.
-                    execTaskInfo.SaveToFile(filePath);
+                    solution.SaveToFile(filePath);
                     //合并保存之后才把附属方案改名为.bak
                     foreach (FileInfo item in attachedFiles)
                     {
@@ -430,7 +430,7 @@ namespace IxreVik.Game.Chess.Connector
                 }
             }
 
-            return execTaskInfo;
+            return solution;
         }
 
         /// <summary>
