@@ -92,7 +92,7 @@ namespace IxreVik.Game.Chess
         /// </summary>        
         public Rectangle GetStampRect(bool isSwapSide, int x, int y, double rate = 1)
         {
-            var stampWidth = 1.0 * _stampWidth / rate;
+            var stampWidth = _stampWidth / rate;
             AdjustByIfSwapSide(isSwapSide, ref x, ref y);
             double left = GetActualXPixel(x, y) - stampWidth / 2;//如果越界这个时候会抛异常即中止程序
             double top = GetActualYPixel(x, y) - stampWidth / 2;//如果越界这个时候会抛异常即中止程序
@@ -101,7 +101,7 @@ namespace IxreVik.Game.Chess
 
         public Rectangle GetHalfStampRect(bool isSwapSide, int x, int y, double rate = 1)
         {
-            var stampWidth = 1.0 * _stampWidth / rate;
+            var stampWidth = _stampWidth / rate;
             BoardPosition.AdjustByIfSwapSide(isSwapSide, ref x, ref y);
             double left = GetActualXPixel(x, y) - stampWidth / 4;//如果越界这个时候会抛异常即中止程序
             double top = GetActualYPixel(x, y) - stampWidth / 4;//如果越界这个时候会抛异常即中止程序
@@ -111,8 +111,7 @@ namespace IxreVik.Game.Chess
         //判断是否在9列10行内
         public static bool isInRealBoard(int x, int y)
         {
-            var res = x >= 0 && x < 9 && y >= 0 && y < 10;
-            return res;
+            return x >= 0 && x < 9 && y >= 0 && y < 10;
         }
 
         //交换坐标以便适应黑子(或红子)在视觉上方

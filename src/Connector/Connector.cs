@@ -62,8 +62,7 @@ namespace IxreVik.Game.Chess.Connector
         {
             foreach (var item in _conditions)
             {
-                var isMatch = item.IsMatch(paramObs);
-                if (!isMatch)
+                if (!item.IsMatch(paramObs))
                 {
                     return false;
                 }
@@ -119,14 +118,7 @@ namespace IxreVik.Game.Chess.Connector
             //长度不同时保证a长,比较前7个字符
             if (string.IsNullOrEmpty(a))
             {
-                if (string.IsNullOrEmpty(b))
-                {
-                    return true;
-                }
-                else
-                {
-                    return false;
-                }
+                return string.IsNullOrEmpty(b);
             }
             else
             {
@@ -223,16 +215,7 @@ namespace IxreVik.Game.Chess.Connector
             {
                 var handle = (IntPtr)paramObs[0];                
                 var totalRect = Helper.GetWindowClientRectangle(handle);
-                var size = totalRect.Size;
-                
-                if (Solution.SizeSimilar(ClientSize, size))
-                {
-                    return true;
-                }
-                else
-                {
-                    return false;
-                }
+                return Solution.SizeSimilar(ClientSize, totalRect.Size);
             }
             else
             {

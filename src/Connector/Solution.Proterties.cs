@@ -314,11 +314,11 @@ namespace IxreVik.Game.Chess.Connector
             this.TopParentClientSize = topParentClientSize;
             this.TopParentWindowClassName = topParentWindowClassName;
             //经过转换可以 转成 标准模式 96dpi
-            this.BoardWindowSize = Solution.SizeToRate(this.BoardWindowSize, (double)(1f / DpiScale_ImagePixel_ConvertTo_UI_Rate));
-            this.BoardWindowClientSize = Solution.SizeToRate(this.BoardWindowClientSize, (double)(1f / DpiScale_ImagePixel_ConvertTo_UI_Rate));
-            this.ParentClientSize = Solution.SizeToRate(this.ParentClientSize, (double)(1f / DpiScale_ImagePixel_ConvertTo_UI_Rate));
-            this.TopParentSize = Solution.SizeToRate(this.TopParentSize, (double)(1f / DpiScale_ImagePixel_ConvertTo_UI_Rate));
-            this.TopParentClientSize = Solution.SizeToRate(this.TopParentClientSize, (double)(1f / DpiScale_ImagePixel_ConvertTo_UI_Rate));
+            this.BoardWindowSize = Solution.SizeToRate(this.BoardWindowSize, 1f / DpiScale_ImagePixel_ConvertTo_UI_Rate);
+            this.BoardWindowClientSize = Solution.SizeToRate(this.BoardWindowClientSize, 1f / DpiScale_ImagePixel_ConvertTo_UI_Rate);
+            this.ParentClientSize = Solution.SizeToRate(this.ParentClientSize, 1f / DpiScale_ImagePixel_ConvertTo_UI_Rate);
+            this.TopParentSize = Solution.SizeToRate(this.TopParentSize, 1f / DpiScale_ImagePixel_ConvertTo_UI_Rate);
+            this.TopParentClientSize = Solution.SizeToRate(this.TopParentClientSize, 1f / DpiScale_ImagePixel_ConvertTo_UI_Rate);
             this._solutionDpi_When_DPI_UNAWARE = (int)Math.Round(DpiScale_ImagePixel_ConvertTo_UI_Rate * 96);
 
             this.PopupConfirmButtonPoints = new List<ConditionClickPoint>();
@@ -537,8 +537,7 @@ namespace IxreVik.Game.Chess.Connector
             var memStream = new MemoryStream();
             bmpOld.Save(memStream, encoder, myEncoderParameters);
             //解码出的jpg已是24位RGB, 不再Clone, 以保留Jpeg格式, 保存时才会按jpg压缩
-            var bmpNew = new Bitmap(memStream);
-            return bmpNew;
+            return new Bitmap(memStream);
         }
 
         public static bool SizeSimilar(Size a, Size b)
@@ -684,8 +683,7 @@ namespace IxreVik.Game.Chess.Connector
             else
             {
                 byte[] dataBytes = context.Reader.ReadBinaryData().AsByteArray;
-                var newBitmap = new Bitmap(new MemoryStream(dataBytes));
-                return newBitmap;
+                return new Bitmap(new MemoryStream(dataBytes));
             }
         }
     }
