@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Runtime.Serialization.Formatters.Binary;
 
 namespace IxreVik.Game.Chess
 {

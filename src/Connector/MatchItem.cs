@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-
 namespace IxreVik.Game.Chess.Connector
 {
     public class MatchItem
